@@ -1,0 +1,42 @@
+#!/usr/bin/env bash
+# The setup that the README's two commands share, then one of them:
+#   ./run.sh test    builds and runs all tests under Xvfb, with a fresh %APPDATA%
+#   ./run.sh start   starts the API stand-in and the program on $DISPLAY
+# Run as root: it installs Debian packages and sets up PostgreSQL's cluster 15/main.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || [ ! -e /usr/lib/libgdiplus.so ]; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete xvfb libgdiplus
+fi
+
+# The database that the program's default database.json points at.
+pg_ctlcluster 15 main status >/dev/null || pg_ctlcluster 15 main start
+as_postgres() { (cd / && runuser -u postgres -- psql -qAt -v ON_ERROR_STOP=1 -c "$1"); }
+[ "$(as_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'salonbooking'")" = 1 ] \
+    || as_postgres "CREATE ROLE salonbooking LOGIN PASSWORD 'salonbooking'"
+[ "$(as_postgres "SELECT 1 FROM pg_database WHERE datname = 'salonbooking'")" = 1 ] \
+    || as_postgres "CREATE DATABASE salonbooking OWNER salonbooking"
+PGPASSWORD=salonbooking psql -h localhost -U salonbooking -d salonbooking -q -v ON_ERROR_STOP=1 -f src/schema.sql
+
+# Builds the program and the stand-in too.
+dotnet build tests/SalonBooking.Tests.csproj -nologo -v q
+
+case "${1:-}" in
+test)
+    # Mono maps %APPDATA% to XDG_CONFIG_HOME, so the program's files are made afresh.
+    export XDG_CONFIG_HOME="$(mktemp -d)"
+    xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+        tests/bin/Debug/net48/SalonBooking.Tests.dll
+    ;;
+start)
+    mono stubs/AppointmentsApi/bin/Debug/net48/AppointmentsApi.exe &
+    trap "kill $!" EXIT
+    mono src/bin/Debug/net48/SalonBooking.exe
+    ;;
+*)
+    echo "usage: $0 test|start" >&2
+    exit 2
+    ;;
+esac
