@@ -18,7 +18,7 @@ as_postgres() { (cd / && runuser -u postgres -- psql -qAt -v ON_ERROR_STOP=1 -c 
     || as_postgres "CREATE ROLE salonbooking LOGIN PASSWORD 'salonbooking'"
 [ "$(as_postgres "SELECT 1 FROM pg_database WHERE datname = 'salonbooking'")" = 1 ] \
     || as_postgres "CREATE DATABASE salonbooking OWNER salonbooking"
-PGPASSWORD=salonbooking psql -h localhost -U salonbooking -d salonbooking -q -v ON_ERROR_STOP=1 -f src/schema.sql
+PGOPTIONS="-c client_min_messages=warning" PGPASSWORD=salonbooking psql -h localhost -U salonbooking -d salonbooking -q -v ON_ERROR_STOP=1 -f src/schema.sql
 
 # Builds the program and the stand-in too.
 dotnet build tests/SalonBooking.Tests.csproj -nologo -v q

@@ -372,8 +372,9 @@ public partial class MainForm : Form
         // Icon first so it is visible before the window disappears; hides the
         // form entirely (not minimize-to-taskbar).
         notifyIcon.Visible = true;
-        Hide();
+        // Before Hide: under Mono this recreates the handle and would show the window again.
         ShowInTaskbar = false;
+        Hide();
     }
 
     private void RestoreFromTray()
