@@ -52,8 +52,7 @@ internal sealed class AccessTokenProvider
         if (!response.IsSuccessStatusCode)
         {
             // The API's own error (e.g. invalid_client) is the message the user sees.
-            string? error = null;
-            try { error = JsonSerializer.Deserialize<TokenResponse>(body)?.Error; } catch (JsonException) { }
+            string? error = JsonSerializer.Deserialize<TokenResponse>(body)?.Error;
             throw new HttpRequestException(error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
         }
 
