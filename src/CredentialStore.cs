@@ -29,16 +29,7 @@ internal static class CredentialStore
         public string Location { get; }
     }
 
-    private static string CredentialsPath
-    {
-        get
-        {
-            // %APPDATA%\SalonBooking\
-            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SalonBooking");
-            Directory.CreateDirectory(dir);
-            return Path.Combine(dir, "credentials.json");
-        }
-    }
+    private static string CredentialsPath => PollCheckpointStore.AppDataFile("credentials.json");
 
     public static bool TryLoad(out Credentials saved)
     {

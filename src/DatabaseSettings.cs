@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -29,9 +28,7 @@ internal sealed class DatabaseSettings
 
     public static DatabaseSettings LoadOrCreateDefault()
     {
-        string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SalonBooking");
-        Directory.CreateDirectory(dir);
-        string path = Path.Combine(dir, "database.json");
+        string path = PollCheckpointStore.AppDataFile("database.json");
         if (File.Exists(path))
         {
             return JsonSerializer.Deserialize<DatabaseSettings>(File.ReadAllText(path)) ?? new DatabaseSettings();

@@ -21,15 +21,15 @@ namespace SalonBooking
 
     internal static class PollCheckpointStore
     {
-        private static string CheckpointPath
+        private static string CheckpointPath => AppDataFile("poll-checkpoint.json");
+
+        /// <summary>A file of the program's; the credentials and database settings live there too.</summary>
+        internal static string AppDataFile(string name)
         {
-            get
-            {
-                // %APPDATA%\SalonBooking\
-                string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SalonBooking");
-                Directory.CreateDirectory(dir);
-                return Path.Combine(dir, "poll-checkpoint.json");
-            }
+            // %APPDATA%\SalonBooking\
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SalonBooking");
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, name);
         }
 
         public static PollCheckpoint Load()

@@ -15,7 +15,7 @@ public class PollingTests
     [Fact]
     public async Task Poll_StoresTheAppointments_AndAServiceFromTheCheckpointHandsOnOnlyWhatIsNew()
     {
-        File.Delete(TestSupport.AppDataFile("poll-checkpoint.json"));
+        File.Delete(PollCheckpointStore.AppDataFile("poll-checkpoint.json"));
         string run = Guid.NewGuid().ToString("N");
         Appointment At(string id, int hour) => new()
         {
@@ -66,7 +66,7 @@ public class PollingTests
     [Fact]
     public void DatabaseSettings_WritesTheDefaultsWhereTheFileIsMissing()
     {
-        string path = TestSupport.AppDataFile("database.json");
+        string path = PollCheckpointStore.AppDataFile("database.json");
         File.Delete(path);
 
         string connectionString = DatabaseSettings.LoadOrCreateDefault().ToConnectionString();
@@ -90,7 +90,7 @@ public class PollingTests
     [Fact]
     public void PollCheckpointStore_StartsEmptyFromAMalformedFile()
     {
-        File.WriteAllText(TestSupport.AppDataFile("poll-checkpoint.json"), "{ not json");
+        File.WriteAllText(PollCheckpointStore.AppDataFile("poll-checkpoint.json"), "{ not json");
 
         PollCheckpoint checkpoint = PollCheckpointStore.Load();
 

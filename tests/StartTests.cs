@@ -8,7 +8,7 @@ public class StartTests
     [Fact]
     public void WithoutSavedCredentials_TheWindowOpensAndAsksForThem()
     {
-        File.Delete(TestSupport.AppDataFile("credentials.json"));
+        File.Delete(PollCheckpointStore.AppDataFile("credentials.json"));
 
         // As Program.Main creates it; Application.Run then shows it.
         using var form = new MainForm();

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -31,11 +30,5 @@ internal static class TestSupport
     {
         File.WriteAllText(file, JsonSerializer.Serialize(appointments));
         return file;
-    }
-
-    /// <summary>A file of the program's in %APPDATA%\SalonBooking\.</summary>
-    public static string AppDataFile(string name)
-    {
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SalonBooking", name);
     }
 }
