@@ -225,8 +225,9 @@ public partial class MainForm : Form
             await old.DisposeAsync();
         }
 
-        // The form may have been disposed while the old poller was shutting down.
-        if (IsDisposed)
+        // The form may have been disposed, or a restart that ran meanwhile may have started a
+        // poller, while the old poller was shutting down.
+        if (IsDisposed || _pollingService is not null)
         {
             return;
         }

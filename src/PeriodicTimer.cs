@@ -8,6 +8,8 @@ namespace SalonBooking
     {
         private readonly TimeSpan _period;
         private readonly CancellationTokenSource _disposedCts = new CancellationTokenSource();
+        // Read once here: the source's Token throws after Dispose, which may run during a wait.
+        private readonly CancellationToken _disposedToken;
         private bool _disposed;
 
         public PeriodicTimer(TimeSpan period)
@@ -17,13 +19,14 @@ namespace SalonBooking
             if (period <= TimeSpan.Zero || period == Timeout.InfiniteTimeSpan)
                 throw new ArgumentOutOfRangeException(nameof(period));
             _period = period;
+            _disposedToken = _disposedCts.Token;
         }
 
         public async ValueTask<bool> WaitForNextTickAsync(CancellationToken cancellationToken)
         {
             // After Dispose every wait returns false at once, without delaying.
             if (_disposed) return false;
-            using (CancellationTokenSource linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _disposedCts.Token))
+            using (CancellationTokenSource linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _disposedToken))
             {
                 try
                 {
