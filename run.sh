@@ -12,7 +12,12 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || [ ! -e /u
 fi
 
 # The database that the program's default database.json points at.
-pg_ctlcluster 15 main status >/dev/null || pg_ctlcluster 15 main start
+# A machine restored from an image may keep a killed server's pid and lock files, and a reused
+# pid makes them look alive to `pg_ctl status` and to the server; pg_lsclusters checks the process.
+if [ "$(pg_lsclusters -h 15 main | cut -d' ' -f4)" != online ]; then
+    rm -f /var/run/postgresql/.s.PGSQL.5432.lock
+    pg_ctlcluster 15 main start
+fi
 as_postgres() { (cd / && runuser -u postgres -- psql -qAt -v ON_ERROR_STOP=1 -c "$1"); }
 [ "$(as_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'salonbooking'")" = 1 ] \
     || as_postgres "CREATE ROLE salonbooking LOGIN PASSWORD 'salonbooking'"
